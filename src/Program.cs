@@ -14,6 +14,7 @@ internal class Program
             .Build();
 
         string connectionString = configuration.GetSection("ConnectionString:WebAppDorretixContextConnection").Value;
+        string InvoiceUrl = configuration.GetSection("Invoice:Url").Value;
         string Invoicelocation = configuration.GetSection("Invoice:Location").Value;
         string InvoiceToken = configuration.GetSection("Invoice:Token").Value;
         string InvoiceEmail = configuration.GetSection("Invoice:Email").Value;
@@ -32,7 +33,7 @@ internal class Program
         // the job ends without calling the service.
         if (invoider.Uuid != null)
         {
-            consoleAppInvoice.AddCreditNote(invoider, connectionString, Invoicelocation, InvoiceToken, InvoiceEmail);
+            consoleAppInvoice.AddCreditNote(invoider, connectionString, Invoicelocation, InvoiceToken, InvoiceEmail, InvoiceUrl);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace ConsoleAppInvoice.Data
         /// Always returns an empty string; errors are only written to the console, so callers get
         /// the same result for success and failure.
         /// </summary>
-        public async Task<string> AddCreditNote( ConsoleAppCreditNote.Models.SelfInvoice selfInv, string connectionString, string location, string token, string email)
+        public async Task<string> AddCreditNote( ConsoleAppCreditNote.Models.SelfInvoice selfInv, string connectionString, string location, string token, string email, string url)
         {
             try
             {
@@ -57,7 +57,7 @@ namespace ConsoleAppInvoice.Data
                 invoices.RelatedDocuments = ListRelatedDocuments;
 
                 Cfdi cfdi = new Cfdi();
-                var client = new RestClient("https://www.facturapi.io/v2/invoices");
+                var client = new RestClient(url);
                 var request = new RestRequest();
                 request.AddHeader("accept", "application/json");
                 request.AddHeader("content-type", "application/json");
@@ -74,7 +74,7 @@ namespace ConsoleAppInvoice.Data
                     // The location must end with a path separator, because the file name is
                     // appended directly; an existing file for the same order is overwritten.
                     string loc = location + "NC_" + selfInv.SaleOrder + ".zip";
-                    client = new RestClient("https://www.facturapi.io/v2/invoices/" + cfdi.Id + "/zip");
+                    client = new RestClient(url + "/" + cfdi.Id + "/zip");
                     request = new RestRequest();
                     request.AddHeader("accept", "application/json");
                     request.AddHeader("content-type", "application/json");

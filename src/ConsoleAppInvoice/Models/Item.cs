@@ -1,0 +1,10 @@
+using System.Text.Json.Serialization;
+
+namespace ConsoleAppInvoice.Models
+{
+    public class Item
+    {
+        [JsonPropertyName("product")]
+        public Product? Product { get; set; }
+    }
+}
