@@ -7,7 +7,7 @@ using System.Text;
 
 namespace Stubs
 {
-    public record Order(string SaleOrder, string? InvoiceId, string? Uuid, double Total)
+    public record Order(string SaleOrder, string? InvoiceId, string? Uuid, double? Total)
     {
         public bool Done { get; set; }
     }
@@ -157,8 +157,7 @@ namespace Stubs
                 w.Write((byte)0xD1); // ROW
                 foreach (var v in new[] { o.SaleOrder, o.InvoiceId, o.Uuid })
                     if (v == null) w.Write((ushort)0xFFFF); else Text(w, v, 2);
-                w.Write((byte)8);
-                w.Write(o.Total);
+                if (o.Total == null) w.Write((byte)0); else { w.Write((byte)8); w.Write(o.Total.Value); }
             }
         }
 

@@ -65,6 +65,17 @@ public class CreditNoteJobTests
     }
 
     [Fact]
+    public void RunWithUnreadableTotalSendsNoRequest()
+    {
+        Load(new Order("SO-6", "INV-6", "UUID-6", null));
+
+        RunProgram();
+
+        Assert.Empty(Service.Invoices);
+        Assert.Empty(Database.Invoices);
+    }
+
+    [Fact]
     public async Task RejectedTokenRecordsNothing()
     {
         Load(new Order("SO-4", "INV-4", "UUID-4", 40));
@@ -84,6 +95,7 @@ public class CreditNoteJobTests
         var unreachable = "Data Source=127.0.0.1,1;User ID=sa;Password=stub;Connect Timeout=2";
 
         Assert.Null(datos.GetSaleOrdersSelfInv(unreachable).Uuid);
+        Assert.False(datos.UpdateDatosCfdi(unreachable, "SO-5", "INV-5", "UUID-5", DateTime.Now, 5, "XAXX010101000", "Público en General"));
         Assert.False(datos.UpdateWebHookSelfInv(unreachable, "SO-5"));
     }
 }

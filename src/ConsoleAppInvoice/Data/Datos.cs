@@ -14,8 +14,7 @@ namespace ConsoleAppInvoice.Data
 
 
         /// <summary>
-        /// Always returns true, even when the insert fails; any exception inside the try is caught
-        /// and dropped, so callers cannot tell whether the row was written.
+        /// Returns false when the insert fails; any exception inside the try is caught and dropped.
         /// </summary>
         public bool UpdateDatosCfdi(string connectionStr, string saleOrder,string invoiceId ,string invoiceUuid, DateTime dateTime, double total, string taxId, string legalName)
         {
@@ -44,6 +43,7 @@ namespace ConsoleAppInvoice.Data
                     catch (Exception ex)
                     {
                         ex.Message.ToString();
+                        return false;
                     }
                     
                 }
@@ -78,8 +78,7 @@ namespace ConsoleAppInvoice.Data
                             while (reader.Read())
                             {
                                 // Columns 0 to 2 are read by position and must be non-null
-                                // strings, or GetString throws and the partly filled object is
-                                // returned.
+                                // strings, or GetString throws and an empty object is returned.
                                 so.SaleOrder = reader.GetString(0);
                                 so.InvoiceId = reader.GetString(1);
                                 so.Uuid = reader.GetString(2);
@@ -93,6 +92,7 @@ namespace ConsoleAppInvoice.Data
                     catch (Exception ex)
                     {
                         ex.Message.ToString();
+                        so = new SelfInvoice();
                     }
 
                 }

@@ -83,9 +83,9 @@ namespace ConsoleAppInvoice.Data
                     File.WriteAllBytes(loc, fileData);
                     Datos d = new Datos();
                     // The zip is written before the database records; if the write throws, no
-                    // record is made and the notification is not marked.
-                    d.UpdateDatosCfdi(connectionString, selfInv.SaleOrder, cfdi.Id,cfdi.Uuid, DateTime.Now, cfdi.Total, cfdi.Customer.TaxIdCfdi, cfdi.Customer.LegalNameCfdi);
-                    d.UpdateWebHookSelfInv(connectionString, selfInv.SaleOrder);
+                    // record is made, and if either fails the notification is not marked.
+                    if (d.UpdateDatosCfdi(connectionString, selfInv.SaleOrder, cfdi.Id,cfdi.Uuid, DateTime.Now, cfdi.Total, cfdi.Customer.TaxIdCfdi, cfdi.Customer.LegalNameCfdi))
+                        d.UpdateWebHookSelfInv(connectionString, selfInv.SaleOrder);
 
                 }
 
