@@ -21,19 +21,16 @@ internal class Program
 
         Console.WriteLine("Hello, World!");
 
-        ConsoleAppInvoice.Data.Factura consoleAppInvoice = new ConsoleAppInvoice.Data.Factura();
+        ConsoleAppInvoice.Data.Factura factura = new ConsoleAppInvoice.Data.Factura();
         ConsoleAppInvoice.Data.Datos databaseout = new ConsoleAppInvoice.Data.Datos();
 
-        ConsoleAppCreditNote.Models.SelfInvoice invoider = new ConsoleAppCreditNote.Models.SelfInvoice();
-        // The object created above is replaced by whatever GetSaleOrdersSelfInv returns, so only
-        // that returned instance matters.
-        invoider = databaseout.GetSaleOrdersSelfInv(connectionString);
+        ConsoleAppCreditNote.Models.SelfInvoice selfInvoice = databaseout.GetSaleOrdersSelfInv(connectionString);
 
         // A credit note is issued only when the fetched invoice carries a fiscal UUID; otherwise
         // the job ends without calling the service.
-        if (invoider.Uuid != null)
+        if (selfInvoice.Uuid != null)
         {
-            consoleAppInvoice.AddCreditNote(invoider, connectionString, Invoicelocation, InvoiceToken, InvoiceEmail, InvoiceUrl);
+            factura.AddCreditNote(selfInvoice, connectionString, Invoicelocation, InvoiceToken, InvoiceEmail, InvoiceUrl);
         }
     }
 }
