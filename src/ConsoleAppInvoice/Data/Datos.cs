@@ -104,7 +104,7 @@ namespace ConsoleAppInvoice.Data
         /// Returns true only when the update ran without an exception; it does not report how many
         /// rows changed.
         /// </summary>
-        public bool UpdateWebHookSelfInv(string connectionStr, string packId)
+        public bool UpdateWebHookSelfInv(string connectionStr, string saleOrder)
         {
             bool Result =false;
             try
@@ -115,8 +115,7 @@ namespace ConsoleAppInvoice.Data
                     {
 
                         command.CommandType = CommandType.StoredProcedure;
-                        // The packId argument is passed as the sale order number.
-                        command.Parameters.Add("@SaleOrder", SqlDbType.VarChar).Value = packId;
+                        command.Parameters.Add("@SaleOrder", SqlDbType.VarChar).Value = saleOrder;
                         conexion.Open();
                         command.ExecuteNonQuery();
 
