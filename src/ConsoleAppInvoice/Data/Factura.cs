@@ -56,7 +56,6 @@ namespace ConsoleAppInvoice.Data
                 ListRelatedDocuments.Add(new RelatedDocument() { Relationship="01", Documents = uuids});
                 invoices.RelatedDocuments = ListRelatedDocuments;
 
-                Cfdi cfdi = new Cfdi();
                 var client = new RestClient(url);
                 var request = new RestRequest();
                 request.AddHeader("accept", "application/json");
@@ -70,7 +69,7 @@ namespace ConsoleAppInvoice.Data
                 var response = client.ExecutePost(request);
                 if (response.IsSuccessStatusCode)
                 {
-                    cfdi = JsonSerializer.Deserialize<Cfdi>(response.Content);
+                    Cfdi cfdi = JsonSerializer.Deserialize<Cfdi>(response.Content);
                     // The location must end with a path separator, because the file name is
                     // appended directly; an existing file for the same order is overwritten.
                     string loc = location + "NC_" + selfInv.SaleOrder + ".zip";
